@@ -1,0 +1,6 @@
+public enum EndGame {
+    TimerEnd,
+    EvilGuardianWin,
+    EvilGuardianLose,
+    GoodGuardianWin
+}

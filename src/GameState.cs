@@ -1,0 +1,8 @@
+public enum GameState {
+    None,
+    Init,
+    Choice,
+    Waiting,
+    Movement,
+    GameOver
+}
