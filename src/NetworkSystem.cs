@@ -288,9 +288,11 @@ public class NetworkSystem : MonoBehaviour {
             PlayerMove playerMove = playerObject.GetComponent<PlayerMove>();
             List<RoomLayout> exits = GameSystem.AllRooms();
             RoomLayout room = exits.Find(r => r.m_id == room_id);
-            playerMove.m_hp = hp;
-            playerMove.m_room = room;
-            playerMove.m_destination = null;
+            if (net_player != Network.player) {
+                playerMove.m_hp = hp;
+                playerMove.m_room = room;
+                playerMove.m_destination = null;
+            }
 
             foreach (RoomLayout exit in exits) {
                 exit.UpdateSelector();

@@ -58,7 +58,7 @@ public class PlayerMove : MonoBehaviour {
             if (Network.player == m_netPlayer && m_room.m_typeSelected.m_type == RoomType.Exit) {
                 GameSystem.State = GameState.GameOver;
                 Exit = true;
-                GameSystem.WinScreenStatic(false);
+                GameSystem.WinScreenStatic(true);
             }
         }
 

@@ -46,4 +46,37 @@ public class GameTests {
             Network.Disconnect(200);
         }
     }
+
+    [Fact]
+    public void ASurvivorWhoReachesTheExitSeesTheSurvivalWinScreen() {
+        NetworkSystem network = Load();
+        PlayerMove player = ((GameObject)UnityEngine.Object.Instantiate(network.m_playerPrefab)).GetComponent<PlayerMove>();
+        player.m_room = GameSystem.AllRooms().Find(r => r.m_type == RoomType.Exit);
+        player.m_room.SetContent("Exit");
+        player.ResolveDestinationRoom();
+        Assert.True(UnityEngine.Object.FindObjectsOfType<GameSystem>()[0].m_survivalWin.activeInHierarchy);
+    }
+
+    [Fact]
+    public void ASurvivorsOwnArrivalResolvesWhenTheServersRefreshOfItCameFirst() {
+        using Copy guardian = new Copy("name Guard", "create");
+        guardian.WaitFor("Status: Status: Connected as Server");
+        NetworkSystem network = Load();
+        Program.Type("name Ann");
+        Program.Type("refresh");
+        Engine.Frame();
+        Program.Type("join 0");
+        try {
+            FramesUntil(() => NetworkSystem.Players.ContainsKey(Network.player));
+            PlayerMove player = NetworkSystem.Players[Network.player].GetComponent<PlayerMove>();
+            player.m_destination = player.m_room.m_neighbours[0];
+            player.m_destination.SetContent("Empty");
+            network.MoveToDestination(Network.player);
+            network.RefreshPlayer(Network.player, player.m_destination.m_id, player.m_hp);
+            FramesUntil(() => GameSystem.State == GameState.Choice);
+            Assert.Equal(GameState.Choice, GameSystem.State);
+        } finally {
+            Network.Disconnect(200);
+        }
+    }
 }
