@@ -23,6 +23,8 @@ public static class Program {
             lines.Enqueue("quit");
         }) { IsBackground = true }.Start();
         while (true) {
+            Engine.Frame();
+            Thread.Sleep(30);
             while (lines.TryDequeue(out string line)) {
                 if (line.Trim() == "quit") {
                     Network.Disconnect(200);
@@ -30,8 +32,6 @@ public static class Program {
                 }
                 Type(line);
             }
-            Engine.Frame();
-            Thread.Sleep(30);
         }
     }
 
