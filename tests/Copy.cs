@@ -44,9 +44,9 @@ sealed class Copy : IDisposable {
         throw new TimeoutException(p_text + " not printed in:\n" + string.Join("\n", _lines));
     }
 
-    public string Last(string p_text) {
+    public string Last(Func<string, bool> p_match) {
         lock (_lines) {
-            return _lines.LastOrDefault(l => l.StartsWith(p_text));
+            return _lines.LastOrDefault(p_match);
         }
     }
 
