@@ -1,9 +1,9 @@
 // The start: the engine's part and no more. It builds in code the scene the scripts expect (art as blank
 // placeholders), runs the frame loop and turns typed lines into the clicks the scene wires.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,25 +14,18 @@ public static class Program {
     public static void Main() {
         Engine.Load(Build);
         Console.WriteLine("Commands: name <your name>, create, refresh, join <n>, room <n>, go, disconnect, quit");
-        ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
-        new Thread(() => {
-            string line;
-            while ((line = Console.ReadLine()) != null) {
-                lines.Enqueue(line);
-            }
-            lines.Enqueue("quit");
-        }) { IsBackground = true }.Start();
+        Task<string> line = Task.Run(Console.ReadLine);
         while (true) {
             Engine.Frame();
             Thread.Sleep(30);
-            while (lines.TryDequeue(out string line)) {
-                if (line.Trim() == "quit") {
-                    Network.Disconnect(200);
-                    return;
-                }
-                Type(line);
+            if (line.IsCompleted && (line.Result ?? "quit").Trim() == "quit") {
+                break;
+            } else if (line.IsCompleted) {
+                Type(line.Result);
+                line = Task.Run(Console.ReadLine);
             }
         }
+        Network.Disconnect(200);
     }
 
     // A click on the room or the button that the line names, if it is on screen; a name is typed into its field first.
@@ -62,7 +55,6 @@ public static class Program {
         network.m_playerCountNeed = 3;
         game.m_networkSystem = network;
         game.m_timeTotal = 300;
-        game.m_light = systems.AddComponent<Light>();
 
         network.m_titleScreen = Panel("Title screen", null);
         network.m_enterName = Panel("Name screen", null);
@@ -80,8 +72,7 @@ public static class Program {
         AddButton("disconnect", null, network.Disconnect);
         game.m_buttonGo = AddButton("go", null, network.Go);
         game.m_buttonGo.interactable = false;
-        network.button_go = game.m_buttonGo.gameObject;
-        network.button_go.SetActive(false);
+        game.m_buttonGo.gameObject.SetActive(false);
         game.m_tuto = new GameObject("Tutorial");
         game.m_objectiveMaster = Panel("Guardian objective", null);
         game.m_objectiveText = Add<Text>("Objective", game.m_objectiveMaster);

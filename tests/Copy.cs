@@ -12,8 +12,7 @@ sealed class Copy : IDisposable {
     int _seen;
 
     public Copy(params string[] p_lines) {
-        ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Start.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
-        _process = Process.Start(start);
+        _process = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Start.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true });
         _process.OutputDataReceived += (sender, e) => {
             lock (_lines) {
                 _lines.Add(e.Data ?? "");

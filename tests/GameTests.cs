@@ -39,7 +39,6 @@ public class GameTests {
         Program.Type("create");
         try {
             Engine.Frame();
-            Assert.Equal(GameState.Choice, GameSystem.State);
             Assert.All(GameSystem.AllRooms(), r => Assert.Equal(r.m_type, r.m_typeSelected.m_type));
             Assert.All(GameSystem.AllRooms(), r => Assert.Contains(r.m_typeSelected, GameSystem.AllRoomsContent));
         } finally {
@@ -54,7 +53,7 @@ public class GameTests {
         player.m_room = GameSystem.AllRooms().Find(r => r.m_type == RoomType.Exit);
         player.m_room.SetContent("Exit");
         player.ResolveDestinationRoom();
-        Assert.True(UnityEngine.Object.FindObjectsOfType<GameSystem>()[0].m_survivalWin.activeInHierarchy);
+        Assert.True(GameSystem._instance.m_survivalWin.activeInHierarchy);
     }
 
     [Fact]

@@ -23,16 +23,17 @@ public class MultiplayerTests : IDisposable {
 
     void Move(int p_annRoom, int p_benRoom) {
         foreach ((Copy survivor, int room) in new[] { (_copies[1], p_annRoom), (_copies[2], p_benRoom) }) {
-            survivor.WaitFor("go shown");
             survivor.Type("room " + room);
             survivor.WaitFor("go enabled");
             survivor.Type("go");
         }
     }
 
+    // The guardian hosts, the survivors join, move once (their hp agree on every copy) and reach the exit.
     [Fact]
-    public void ThreeCopiesPlayAMoveAndAgreeOnThePlayersHp() {
+    public void ThreeCopiesPlayAGameToItsEnd() {
         Join();
+        bool good = _copies[0].WaitFor("Objective: ") == "Objective: Help them";
         Move(1, 5);
         foreach ((string icon, int room, Copy survivor) in new[] { ("Icon: (1, 0, 0) ", 1, _copies[1]), ("Icon: (0, 1, 0) ", 5, _copies[2]) }) {
             survivor.WaitFor("go shown");
@@ -44,13 +45,6 @@ public class MultiplayerTests : IDisposable {
                 Assert.Equal(expected, copy.Last(l => l.StartsWith(icon)));
             }
         }
-    }
-
-    [Fact]
-    public void AGameEndsOnEveryCopyWithTheScreenOfEachRole() {
-        Join();
-        bool good = _copies[0].WaitFor("Objective: ") == "Objective: Help them";
-        Move(1, 5);
         Move(4, 4);
         _copies[0].WaitFor(good ? "Guardian win screen shown" : "Guardian lose screen shown");
         _copies[1].WaitFor("Survival win screen shown");

@@ -8,7 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text.Json;
-using System.Threading;
+using System.Threading.Tasks;
 
 namespace UnityEngine;
 
@@ -49,10 +49,7 @@ public class NetworkView : Component {
 }
 
 public static class Network {
-    class Peer {
-        public TcpClient m_client;
-        public StreamWriter m_writer;
-        public int m_id;
+    record Peer(TcpClient m_client, StreamWriter m_writer, int m_id) {
         public bool m_ready;
     }
 
@@ -74,32 +71,22 @@ public static class Network {
     public static NetworkViewID AllocateViewID() => new NetworkViewID(++_lastView);
 
     public static void InitializeServer(int p_connections, int p_port, bool p_useNat) {
-        try {
-            _listener = new TcpListener(IPAddress.Loopback, _port = p_port);
-            _listener.Start();
-        } catch (SocketException e) {
-            Debug.Log(e.Message);
-            return;
-        }
+        _listener = new TcpListener(IPAddress.Loopback, _port = p_port);
+        _listener.Start();
         peerType = NetworkPeerType.Server;
         TcpListener listener = _listener;
-        Background(() => {
+        Task.Run(() => {
             while (true) {
                 TcpClient client = listener.AcceptTcpClient();
                 Engine.Post(() => Greet(Open(client, ++_lastPlayer), _lastPlayer));
             }
-        }, () => { });
+        });
         Engine.Post(() => Engine.Broadcast("OnServerInitialized"));
     }
 
     public static void Connect(HostData p_host) {
         TcpClient client = new TcpClient();
-        try {
-            client.Connect(IPAddress.Loopback, p_host.port);
-        } catch (SocketException e) {
-            Debug.Log(e.Message);
-            return;
-        }
+        client.Connect(IPAddress.Loopback, p_host.port);
         peerType = NetworkPeerType.Connecting;
         Open(client, 0).m_ready = true;
     }
@@ -114,26 +101,16 @@ public static class Network {
     }
 
     static Peer Open(TcpClient p_client, int p_id) {
-        Peer peer = new Peer { m_client = p_client, m_writer = new StreamWriter(p_client.GetStream()) { AutoFlush = true }, m_id = p_id };
+        Peer peer = new Peer(p_client, new StreamWriter(p_client.GetStream()) { AutoFlush = true }, p_id);
         _peers.Add(peer);
         StreamReader reader = new StreamReader(p_client.GetStream());
-        Background(() => {
+        Task.Run(() => {
             while (true) {
                 Call call = JsonSerializer.Deserialize<Call>(reader.ReadLine() ?? throw new EndOfStreamException(), _json);
                 Engine.Post(() => Receive(peer, call));
             }
-        }, () => Engine.Post(() => Drop(peer)));
+        }).ContinueWith(t => Engine.Post(() => Drop(peer)));
         return peer;
-    }
-
-    static void Background(Action p_loop, Action p_ended) {
-        new Thread(() => {
-            try {
-                p_loop();
-            } catch (Exception) {
-                p_ended();
-            }
-        }) { IsBackground = true }.Start();
     }
 
     static void Drop(Peer p_peer) {

@@ -17,11 +17,9 @@ public class Object {
         GameObject clone = Clone((GameObject)p_original, null, map);
         Component[] copies = map.Values.OfType<Component>().ToArray();
         foreach (Component copy in copies) {
-            for (Type type = copy.GetType(); type != typeof(Object); type = type.BaseType) {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-                    if (field.GetValue(copy) is Object value && map.TryGetValue(value, out Object mapped)) {
-                        field.SetValue(copy, mapped);
-                    }
+            foreach (FieldInfo field in copy.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+                if (field.GetValue(copy) is Object value && map.TryGetValue(value, out Object mapped)) {
+                    field.SetValue(copy, mapped);
                 }
             }
         }
