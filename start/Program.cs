@@ -1,5 +1,4 @@
-// The start: the engine's part and no more. It builds in code the scene the scripts expect (art as blank
-// placeholders), runs the frame loop and turns typed lines into the clicks the scene wires.
+// The start: builds the scene (art as blank placeholders), runs the frames, turns typed lines into clicks.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -28,7 +27,7 @@ public static class Program {
         Network.Disconnect(200);
     }
 
-    // A click on the room or the button that the line names, if it is on screen; a name is typed into its field first.
+    // A click on the room or button named, if on screen.
     public static void Type(string p_line) {
         string[] words = (p_line.Trim() + " ").Split(' ', 2);
         string argument = words[1].Trim();

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-// A copy of the game, started as a player starts it and fed typed lines; what it prints is kept.
+// A copy of the game, fed typed lines.
 sealed class Copy : IDisposable {
     readonly Process _process;
     readonly List<string> _lines = new List<string>();
@@ -28,7 +28,7 @@ sealed class Copy : IDisposable {
         }
     }
 
-    // The next line that starts with the text, after the last one waited for.
+    // The next line starting so, after the last one waited for.
     public string WaitFor(string p_text) {
         for (int i = 0; i < 1000; i++) {
             lock (_lines) {

@@ -1,5 +1,4 @@
-// Stand-in for the engine: the scene, its frame loop and messages, and the renderer's plain stand-in,
-// which prints what changes on screen, the sounds played and the animator triggers.
+// Stand-in for the engine: the scene, its frame loop and messages; a renderer that prints what changes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -20,7 +19,6 @@ public static class Engine {
 
     record Shown(object m_key, object m_first, object m_last, string m_line);
 
-    // Builds a scene in place of the last one, then wakes its objects.
     public static void Load(Action p_build) {
         _running = false;
         _objects.Clear();
@@ -57,7 +55,6 @@ public static class Engine {
         _shown.Clear();
     }
 
-    // Takes a hierarchy out of the scene: a prefab, only cloned by Instantiate.
     public static GameObject Prefab(GameObject p_root) {
         _objects.Remove(p_root);
         foreach (Transform child in p_root.transform._children) {
@@ -81,7 +78,7 @@ public static class Engine {
         }
     }
 
-    // A script's exception is printed and the game goes on, as in the engine's console.
+    // A script's exception is printed and the game goes on.
     public static void Run(Action p_action) {
         try {
             p_action();
@@ -98,7 +95,7 @@ public static class Engine {
         }
     }
 
-    // A change on screen is printed when the frame is drawn, if it still differs from what was shown before.
+    // A change is printed at the frame's end, if it still differs.
     internal static T Change<T>(object p_key, T p_old, T p_new, string p_line) {
         int index = _shown.FindIndex(s => s.m_key == p_key);
         if (index >= 0) {

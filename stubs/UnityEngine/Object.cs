@@ -122,7 +122,7 @@ public class Transform : Component {
 public class ScriptableObject : Object {
 }
 
-// An asset is a JSON file under Resources beside the program, a field each; a name stands for a blank asset of that name.
+// An asset is a JSON file under Resources; a name stands for a blank asset.
 public static class Resources {
     public static T[] LoadAll<T>(string p_path) where T : Object {
         List<T> assets = new List<T>();
