@@ -37,7 +37,7 @@ public class PlayerMove : MonoBehaviour {
         m_animator.SetBool("IsMoving", _agent.velocity.magnitude > 0.1);
         if (GameSystem.State == GameState.Movement) {
             if (m_destination != null && !_arrived) {
-                if (_agent.remainingDistance < 0.1) {
+                if (!_agent.pathPending && _agent.remainingDistance < 0.1) {
                     _arrived = true;
                     m_destination = null;
                     ResolveDestinationRoom();
@@ -70,9 +70,11 @@ public class PlayerMove : MonoBehaviour {
         if (!m_room.m_typeSelected.m_isSafe) {
             m_hp--;
 
-            if (m_netPlayer == Network.player && m_audioHurt != null)
+            if (m_netPlayer == Network.player)
             {
-                AudioSystem.PlayAudio(m_audioHurt);
+                if (m_audioHurt != null) {
+                    AudioSystem.PlayAudio(m_audioHurt);
+                }
                 if (m_hp <=  0) {
                     GameSystem.State = GameState.GameOver;
                     GameSystem.WinScreenStatic(false);

@@ -3,7 +3,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// The copies of the game share the port 25000 and the master server: one test at a time.
+// The copies share a port: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class GameTests {
@@ -46,14 +46,18 @@ public class GameTests {
         }
     }
 
-    [Fact]
-    public void ASurvivorWhoReachesTheExitSeesTheSurvivalWinScreen() {
+    [Theory]
+    [InlineData("Exit", true)]
+    [InlineData("Trap", false)]
+    public void ASurvivorsLastRoomShowsTheSurvivalEndScreen(string p_content, bool p_win) {
         NetworkSystem network = Load();
         PlayerMove player = ((GameObject)UnityEngine.Object.Instantiate(network.m_playerPrefab)).GetComponent<PlayerMove>();
+        player.m_audioHurt = null;
+        player.m_hp = 1;
         player.m_room = GameSystem.AllRooms().Find(r => r.m_type == RoomType.Exit);
-        player.m_room.SetContent("Exit");
+        player.m_room.SetContent(p_content);
         player.ResolveDestinationRoom();
-        Assert.True(GameSystem._instance.m_survivalWin.activeInHierarchy);
+        Assert.True((p_win ? GameSystem._instance.m_survivalWin : GameSystem._instance.m_survivalLose).activeInHierarchy);
     }
 
     [Fact]

@@ -80,6 +80,8 @@ public class NavMeshAgent : Component {
     Vector3 _destination;
     bool _moving;
 
+    public bool pathPending => false;
+
     public float remainingDistance => _moving ? (_destination - transform.position).magnitude : 0;
 
     public void SetDestination(Vector3 p_target) => (_destination, _moving) = (p_target, true);
