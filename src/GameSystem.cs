@@ -205,7 +205,7 @@ public class GameSystem : MonoBehaviour {
             }            
         }        
 
-        if (_instance._nbResponse == (_instance.m_networkSystem.m_playerCountNeed - nbMoving)) {
+        if (_instance._nbResponse >= (NetworkSystem.Players.Count + 1 - nbMoving)) {
             _instance.movements.Clear();
             _instance.movements.AddRange(NetworkSystem.Players.Keys);
             NextMovement();

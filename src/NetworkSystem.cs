@@ -40,8 +40,6 @@ public class NetworkSystem : MonoBehaviour {
         }
     }
 
-    int _playerCount = 0;
-
     public List<RoomLayout> m_startPos;
 
     public NetworkPeerType m_state;
@@ -170,7 +168,7 @@ public class NetworkSystem : MonoBehaviour {
     }
 
     public void Create() {
-        Network.InitializeServer(4, 25000, !Network.HavePublicAddress());
+        Network.InitializeServer(m_playerCountNeed - 1, 25000, !Network.HavePublicAddress());
         MasterServer.RegisterHost("WhatDoWeDoMaster", m_userName);
     }
 
@@ -190,13 +188,24 @@ public class NetworkSystem : MonoBehaviour {
     void OnPlayerConnected(NetworkPlayer net_player)
     {
         if (Network.isServer) {
-            _playerCount++;
             NetworkViewID newPlayerView = Network.AllocateViewID();
-            RoomLayout startPosition = m_startPos[(_playerCount - 1)];
+            int index = 0;
+            while (new List<GameObject>(players.Values).Exists(p => p.GetComponent<PlayerMove>().m_index == index)) {
+                index++;
+            }
+            RoomLayout startPosition = m_startPos[index];
             Vector3 startPositionPos = startPosition.transform.position;
-            int index = _playerCount - 1;
             networkView.RPC("JoinPlayer", RPCMode.All, newPlayerView, startPosition.m_id, startPositionPos,  net_player, index);
         }
+    }
+
+    void OnPlayerDisconnected(NetworkPlayer net_player) {
+        PlayerMove playerMove = players[net_player].GetComponent<PlayerMove>();
+        if (GameSystem.State != GameState.None && playerMove.m_hp > 0 && playerMove.m_destination == null) {
+            GameSystem.ReceiveResponse();
+        }
+        Destroy(players[net_player]);
+        players.Remove(net_player);
     }
 
     [RPC]

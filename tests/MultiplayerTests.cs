@@ -10,10 +10,12 @@ public class MultiplayerTests : IDisposable {
         Copy guardian = new Copy("name Guard", "create");
         _copies = new[] { guardian, new Copy("name Ann"), new Copy("name Ben") };
         guardian.WaitFor("Status: Status: Connected as Server");
+        _copies[1].Type("refresh", "join 0");
+        _copies[1].WaitFor("Status: Status: Connected as Client");
+        _copies[1].Type("disconnect");
+        guardian.WaitFor("Player removed");
         foreach (Copy survivor in _copies.Skip(1)) {
-            survivor.Type("refresh");
-            survivor.WaitFor("Host 0: Guard");
-            survivor.Type("join 0");
+            survivor.Type("refresh", "join 0");
             survivor.WaitFor("Status: Status: Connected as Client");
         }
         foreach (Copy copy in _copies) {
@@ -21,20 +23,23 @@ public class MultiplayerTests : IDisposable {
         }
     }
 
-    void Move(int p_annRoom, int p_benRoom) {
-        foreach ((Copy survivor, int room) in new[] { (_copies[1], p_annRoom), (_copies[2], p_benRoom) }) {
+    void Move(params (Copy, int)[] p_moves) {
+        foreach ((Copy survivor, int room) in p_moves) {
             survivor.Type("room " + room);
             survivor.WaitFor("go enabled");
             survivor.Type("go");
         }
     }
 
-    // The guardian hosts, the survivors join, move once (their hp agree on every copy) and reach the exit.
+    // Ann joins twice, a third is refused, both move (hp agree everywhere), Ann exits, Ben leaves.
     [Fact]
     public void ThreeCopiesPlayAGameToItsEnd() {
         Join();
+        using Copy extra = new Copy("name Cy", "refresh", "join 0");
+        extra.WaitFor("Status: Status: Connecting");
+        extra.WaitFor("Status: Status: Disconnected");
         bool good = _copies[0].WaitFor("Objective: ") == "Objective: Help them";
-        Move(1, 5);
+        Move((_copies[1], 1), (_copies[2], 5));
         foreach ((string icon, int room, Copy survivor) in new[] { ("Icon: (1, 0, 0) ", 1, _copies[1]), ("Icon: (0, 1, 0) ", 5, _copies[2]) }) {
             survivor.WaitFor("go shown");
             string expected = icon + (_copies[0].Last(l => l.StartsWith("Trap") && l.EndsWith("Room " + room)) != null ? "half" : "alive");
@@ -45,10 +50,11 @@ public class MultiplayerTests : IDisposable {
                 Assert.Equal(expected, copy.Last(l => l.StartsWith(icon)));
             }
         }
-        Move(4, 4);
+        Move((_copies[1], 4));
+        _copies[1].WaitFor("go hidden");
+        _copies[2].Type("disconnect");
         _copies[0].WaitFor(good ? "Guardian win screen shown" : "Guardian lose screen shown");
         _copies[1].WaitFor("Survival win screen shown");
-        _copies[2].WaitFor("Survival win screen shown");
     }
 
     public void Dispose() {

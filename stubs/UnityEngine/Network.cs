@@ -1,5 +1,4 @@
-// Stand-in for the engine's legacy networking: the peers are copies of the game on this machine, joined over
-// loopback TCP; the master server is a folder of registered hosts in the temp folder.
+// Stand-in for the engine's networking: copies of the game joined over loopback TCP; the master server is a folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -78,7 +77,13 @@ public static class Network {
         Task.Run(() => {
             while (true) {
                 TcpClient client = listener.AcceptTcpClient();
-                Engine.Post(() => Greet(Open(client, ++_lastPlayer), _lastPlayer));
+                Engine.Post(() => {
+                    if (_peers.Count < p_connections) {
+                        Greet(Open(client, ++_lastPlayer), _lastPlayer);
+                    } else {
+                        client.Close();
+                    }
+                });
             }
         });
         Engine.Post(() => Engine.Broadcast("OnServerInitialized"));
@@ -114,7 +119,9 @@ public static class Network {
     }
 
     static void Drop(Peer p_peer) {
-        if (_peers.Remove(p_peer) && isClient) {
+        if (_peers.Remove(p_peer) && isServer && p_peer.m_ready) {
+            Engine.Broadcast("OnPlayerDisconnected", new NetworkPlayer(p_peer.m_id));
+        } else if (_peers.Count == 0 && !isServer) {
             Disconnect(0);
         }
     }
@@ -127,8 +134,7 @@ public static class Network {
         }
     }
 
-    // The server greets a new client with its player; the client greets back once its OnConnectedToServer has run,
-    // and only then is it counted in the connections.
+    // The server greets a client with its player; the client greets back after OnConnectedToServer, then counts.
     static void Greet(Peer p_peer, int p_id) => Write(p_peer, new Call("", 0, p_id, -1, RPCMode.Server, new object[0]));
 
     static void Receive(Peer p_peer, Call p_call) {
@@ -145,7 +151,7 @@ public static class Network {
         }
     }
 
-    // A call made here: All runs at once on the sender; a client sends the rest to the server.
+    // All runs at once on the sender; a client sends calls to the server.
     internal static void Send(Call p_call) {
         if (p_call.m_target < 0 && p_call.m_mode == RPCMode.All) {
             Run(p_call);
@@ -157,7 +163,7 @@ public static class Network {
         }
     }
 
-    // A client runs what it receives; the server runs what is meant for it and relays the rest.
+    // The server runs what is meant for it and relays the rest.
     static void Deliver(Call p_call) {
         bool own = p_call.m_sender == player.m_id;
         if (!isServer || p_call.m_target == player.m_id || p_call.m_target < 0 && (!own || p_call.m_mode == RPCMode.Server)) {
@@ -170,7 +176,6 @@ public static class Network {
         }
     }
 
-    // Runs a call on the scripts of the view it names; a method that asks for it gets the sender.
     static void Run(Call p_call) {
         NetworkView view = Object.FindObjectsOfType<NetworkView>().First(v => v.viewID.m_id == p_call.m_view);
         foreach (Component component in view.gameObject._components) {
