@@ -157,19 +157,19 @@ public class GameSystem : MonoBehaviour {
                 TerminateGame(EndGame.TimerEnd);
             }
 
-            int nbRoomExit = 0;
+            int nbPlayerDead = 0;
             int nbPlayerExit = 0;
             int nbPlayers = NetworkSystem.Players.Count - 1;
             foreach (KeyValuePair<NetworkPlayer, GameObject> item in NetworkSystem.Players) {
                 PlayerMove playerMove = item.Value.GetComponent<PlayerMove>();
                 if (playerMove.m_hp <= 0) {
-                    nbRoomExit++;
+                    nbPlayerDead++;
                 } else if (playerMove.m_room.m_typeSelected.m_type == RoomType.Exit) {
                     nbPlayerExit++;
                 }
             }
 
-            if (nbRoomExit > 0 && nbRoomExit >= nbPlayers && _badAngel) {
+            if (nbPlayerDead > 0 && nbPlayerDead >= nbPlayers && _badAngel) {
                 TerminateGame(EndGame.EvilGuardianWin);
             }
 
@@ -196,16 +196,16 @@ public class GameSystem : MonoBehaviour {
     public static void ReceiveResponse() {
         _instance._nbResponse++;
 
-        int nbMoving = 1;
+        int nbNotMoving = 1;
 
         foreach (KeyValuePair<NetworkPlayer, GameObject> item in NetworkSystem.Players) {
             PlayerMove playerMove = item.Value.GetComponent<PlayerMove>();
             if (playerMove.m_hp <= 0) {
-                nbMoving++;
+                nbNotMoving++;
             }            
         }        
 
-        if (_instance._nbResponse >= (NetworkSystem.Players.Count + 1 - nbMoving)) {
+        if (_instance._nbResponse >= (NetworkSystem.Players.Count + 1 - nbNotMoving)) {
             _instance.movements.Clear();
             _instance.movements.AddRange(NetworkSystem.Players.Keys);
             NextMovement();
