@@ -210,8 +210,7 @@ public class NetworkSystem : MonoBehaviour {
 
     [RPC]
     void JoinPlayer(NetworkViewID newPlayerView, int p_roomId, Vector3 pos, NetworkPlayer p, int p_index) {
-        List<RoomLayout> exits = GameSystem.AllRooms();
-        RoomLayout startPos = exits.Find(r => r.m_id == p_roomId);
+        RoomLayout startPos = GameSystem.AllRooms().Find(r => r.m_id == p_roomId);
 
         GameObject newPlayer = Instantiate(m_playerPrefab, pos, Quaternion.identity) as GameObject;
         PlayerMove playerMove = newPlayer.GetComponent<PlayerMove>();
@@ -295,16 +294,16 @@ public class NetworkSystem : MonoBehaviour {
         if (Network.isClient) {
             GameObject playerObject = players[net_player];
             PlayerMove playerMove = playerObject.GetComponent<PlayerMove>();
-            List<RoomLayout> exits = GameSystem.AllRooms();
-            RoomLayout room = exits.Find(r => r.m_id == room_id);
+            List<RoomLayout> rooms = GameSystem.AllRooms();
+            RoomLayout room = rooms.Find(r => r.m_id == room_id);
             if (net_player != Network.player) {
                 playerMove.m_hp = hp;
                 playerMove.m_room = room;
                 playerMove.m_destination = null;
             }
 
-            foreach (RoomLayout exit in exits) {
-                exit.UpdateSelector();
+            foreach (RoomLayout roomLayout in rooms) {
+                roomLayout.UpdateSelector();
             }
         }
     }
