@@ -81,8 +81,7 @@ public class PlayerMove : MonoBehaviour {
                 }
             }
 
-            Animator anime = Camera.main.transform.GetComponentInChildren<Animator>();
-            anime.SetTrigger("TriggerHurt");
+            Camera.main.transform.GetComponentInChildren<Animator>().SetTrigger("TriggerHurt");
         }
 
         NetworkSystem.MyNetworkView.RPC("RefreshPlayer", RPCMode.Others, m_netPlayer, m_room.m_id, m_hp);
